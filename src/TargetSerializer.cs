@@ -22,7 +22,6 @@ using ProjectTree.Application.Messages.Loading;
 using ProjectTree.DAL.JsonConverters;
 using ProjectTree.DAL.StoreModels;
 using ProjectTree.DAL.StoreModels.DeviceTarget;
-using ProjectTree.DAL.StoreModels.DeviceTarget.Component;
 using ProjectTree.DAL.StoreModels.DeviceTarget.Modification;
 using ProjectTree.DAL.StoreModels.DeviceTarget.VisualConnectors;
 using TargetParser;

@@ -76,8 +76,6 @@ internal class Translator
                                               Application.Domain.Project.ConnectionSettingsComponent.PluginUrn.ToString(),
                                               FList.CreateRange<DeserializedProjectComponentData>()));
 
-            // The connection settings component is passed as FbLibraries; the two names differ but
-            // this is the value the device data receives.
             return new DeserializedDeviceData(DeviceComponent: deserializedProjectComponentData,
                                               TargetUniqueId: targetUniqueId,
                                               TargetVersion: targetVersion,
@@ -85,7 +83,7 @@ internal class Translator
                                               CommunicationsComponents: communicationsComponents,
                                               TaskManagerComponent: taskManagerComponent,
                                               Programs: programs,
-                                              FbLibraries: connectionSettings);
+                                              ConnectionSettings: connectionSettings);
         }
 
         // Only DeviceStoreModel is handled; any other BaseDeviceStoreModel subtype throws.
@@ -196,13 +194,13 @@ internal class Translator
             }.ToImmutableArray()
         };
 
-        return new StoreModels.DeviceTarget.DeviceTargetStoreModel(Metadata: metadata,
-                                          Components: components,
-                                          FileName: fileName,
-                                          Groups: groupsFList,
-                                          VisualConnectors: visualConnectorFList,
-                                          Modifications: modifications.ToFList(),
-                                          UploadDownloadFiles: uploadDownloadFiles);
+        return new StoreModels.DeviceTarget.DeviceTargetStoreModel(metadata: metadata,
+                                          components: components,
+                                          fileName: fileName,
+                                          groups: groupsFList,
+                                          visualConnectors: visualConnectorFList,
+                                          modifications: modifications.ToFList(),
+                                          uploadDownloadFileNames: uploadDownloadFiles);
     }
 
     /// <summary>
@@ -224,7 +222,7 @@ internal class Translator
                                                               ComponentStoreModel.From(targetComponentId: null,
                                                                   fileNames: device.FileNames
                                                                                    .GetRelativeFileNames(projectPath),
-                                                                  editorPluginName: device.Content.PluginUrn,
+                                                                  pluginUrn: device.Content.PluginUrn,
                                                                   children: FList
                                                                       .CreateRange<ComponentStoreModel>()),
                                                               targetUniqueId: snapshot.TargetRootComponentIds.Head,
@@ -447,6 +445,12 @@ internal class Translator
 
     internal static StoreModels.DeviceTarget.ComponentStoreModel From(TargetParser.Component component)
     {
+        List<StoreModels.DeviceTarget.Connectors.BaseConnectorStoreModel> connectorList = new();
+        foreach (var connector in component.Connectors.Select(From))
+        {
+            connectorList.Add(connector);
+        }
+
         var c = new StoreModels.DeviceTarget.ComponentStoreModel
         {
             Id = component.Id,
@@ -454,15 +458,8 @@ internal class Translator
             DisplayName = component.DisplayName,
             EditorPluginName = component.Editor,
             Groups = component.Groups,
+            Connectors = connectorList.ToImmutableList()
         };
-
-        List<StoreModels.DeviceTarget.Connectors.BaseConnectorStoreModel> connectorList = new();
-        foreach (var connector in component.Connectors.Select(From))
-        {
-            connectorList.Add(connector);
-        }
-
-        c.Connectors = connectorList.ToImmutableList();
 
         return c;
     }
@@ -542,13 +539,6 @@ internal class Translator
     private static StoreModels.DeviceTarget.Modification.ModificationStoreModel To(
         Application.Domain.DeviceTarget.Modification modification)
     {
-        var modificationStoreModel =
-            new StoreModels.DeviceTarget.Modification.ModificationStoreModel
-            {
-                Name = modification.Name,
-                Description = modification.Description,
-            };
-
         List<StoreModels.DeviceTarget.Modification.ConnectedComponentStoreModel> connectedComponents = new();
 
         // Each connector-to-component pair is stored as its own entry; the dictionary keys keep
@@ -563,8 +553,6 @@ internal class Translator
             connectedComponents.Add(connectedComponent);
         }
 
-        modificationStoreModel.ConnectedComponents = connectedComponents.ToImmutableArray();
-
         List<StoreModels.DeviceTarget.Modification.ConnectableComponentStoreModel> connectableComponents = new();
 
         // Connectable components are stored by id only and resolved back to components when read.
@@ -572,25 +560,32 @@ internal class Translator
                      .Select(
                          pair =>
                          {
-                             var connectableComponentStoreModel =
-                                 new StoreModels.DeviceTarget.Modification.ConnectableComponentStoreModel
-                                 {
-                                     ConnectorId = pair.Key
-                                 };
                              List<string> componentIds = new();
                              foreach (var component in pair.Value.Select(c => c.Id))
                              {
                                  componentIds.Add(component);
                              }
 
-                             connectableComponentStoreModel.ComponentIds = componentIds.ToImmutableArray();
+                             var connectableComponentStoreModel =
+                                 new StoreModels.DeviceTarget.Modification.ConnectableComponentStoreModel
+                                 {
+                                     ConnectorId = pair.Key,
+                                     ComponentIds = componentIds.ToImmutableArray()
+                                 };
                              return connectableComponentStoreModel;
                          }))
         {
             connectableComponents.Add(connectableComponent);
         }
 
-        modificationStoreModel.ConnectableComponents = connectableComponents.ToImmutableArray();
+        var modificationStoreModel =
+            new StoreModels.DeviceTarget.Modification.ModificationStoreModel
+            {
+                Name = modification.Name,
+                Description = modification.Description,
+                ConnectedComponents = connectedComponents.ToImmutableArray(),
+                ConnectableComponents = connectableComponents.ToImmutableArray()
+            };
 
         return modificationStoreModel;
     }
