@@ -130,6 +130,11 @@ namespace ProjectTree.DAL
                     TaskConnectorId = taskSnapshot.TaskConnectorId,
                 },
 
+                DeviceVisualConnector deviceSnapshot => new DeviceVisualConnectorStoreModel
+                {
+                    DeviceConnectorId = deviceSnapshot.DeviceConnectorId,
+                },
+
                 CommunicationVisualConnector communicationSnapshot => new CommunicationVisualConnectorStoreModel
                 {
                     ConnectorId = communicationSnapshot.ConnectorId,

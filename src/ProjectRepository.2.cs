@@ -34,6 +34,16 @@ internal class ProjectRepository : RepositoryAgent<Project, Guid>
         RegisterHandler<SerializeProject>(Handle);
         RegisterHandler<UpdateProject>(Handle);
         RegisterHandler<CreateProject>(Handle);
+        RegisterHandler<ResetRepository>(Handle);
+    }
+
+    /// <summary>
+    /// Clears the stored project, so later commands fail as with no project.
+    /// </summary>
+    private Task Handle(ResetRepository c)
+    {
+        _snapshots = FList.Empty;
+        return c.OnExecuted(Unit.Default);
     }
 
     /// <summary>
