@@ -262,7 +262,7 @@ internal sealed class TargetSerializer : BaseAgent
             .Entries.SingleOrDefault(entry => entry.Name.Equals(entryKey, StringComparison.Ordinal));
         if (metadataEntry is null)
             throw new InvalidOperationException(
-                string.Format(Properties.Resources.FileNotFoundInTarget, targetPath, entryKey)
+                string.Format(Properties.Resources.FileNotFoundInTarget, entryKey, targetPath)
             );
 
         // Both the entry stream and the reader are disposed once the full text has been read.
