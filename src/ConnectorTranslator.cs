@@ -47,8 +47,8 @@ namespace ProjectTree.DAL
             };
 
         /// <summary>
-        /// Builds the stored form by copying ids, the emptiness flag and the connections group for
-        /// each subtype. For variable connectors it also stores the strategy.
+        /// Builds the stored form by copying ids, the emptiness flag, the connections group and the
+        /// display name for each subtype that has them. For variable connectors it also stores the strategy.
         /// </summary>
         internal static BaseConnectorStoreModel To(BaseConnector connector) =>
             connector switch
@@ -66,6 +66,7 @@ namespace ProjectTree.DAL
                     AllowEmpty = varConnector.AllowEmpty,
                     ConnectionsGroup = varConnector.ConnectionsGroup,
                     CalculationStrategy = To(varConnector.CalculationStrategy),
+                    DisplayName = varConnector.DisplayName,
                 },
 
                 SlotConnector slotConnector => new SlotConnectorStoreModel
@@ -74,6 +75,7 @@ namespace ProjectTree.DAL
                     ConnectedByDefaultComponentId = slotConnector.ConnectedByDefaultComponentId,
                     AllowEmpty = slotConnector.AllowEmpty,
                     ConnectionsGroup = slotConnector.ConnectionsGroup,
+                    DisplayName = slotConnector.DisplayName,
                 },
 
                 _ => throw new InvalidOperationException(),
@@ -149,11 +151,13 @@ namespace ProjectTree.DAL
 
         /// <summary>
         /// Count strategies keep only a maximum count, while size strategies add an IO strategy
-        /// value alongside it.
+        /// value alongside it. A connector stored without a strategy (null) gets none.
         /// </summary>
-        private static BaseCalculationStrategy From(BaseCalculationStrategyStoreModel storeModel) =>
+        private static BaseCalculationStrategy? From(BaseCalculationStrategyStoreModel? storeModel) =>
             storeModel switch
             {
+                null => null,
+
                 CountCalculationStrategyStoreModel countCalculationStrategyStoreModel => new CountCalculationStrategy(
                     countCalculationStrategyStoreModel.MaxCount),
 

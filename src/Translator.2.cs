@@ -480,7 +480,7 @@ internal class Translator
                 ConnectedByDefaultComponentId = connector.ConnectedByDefaultComponentId,
                 ConnectorId = connector.VisualId,
                 DisplayName = connector.DisplayName,
-                AllowEmpty = bool.Parse(connector.AllowEmpty),
+                AllowEmpty = bool.Parse(connector.AllowEmpty ?? "true"),
                 ConnectionsGroup = connector.ConnectionsGroup,
             },
             "VAR" => new StoreModels.DeviceTarget.Connectors.VarConnectorStoreModel
@@ -490,7 +490,7 @@ internal class Translator
                 DisplayName = connector.DisplayName,
                 AllowEmpty = bool.Parse(connector.AllowEmpty ?? "true"),
                 ConnectionsGroup = connector.ConnectionsGroup,
-                CalculationStrategy = From(connector.CalculationStrategy),
+                CalculationStrategy = connector.CalculationStrategy is null ? null : From(connector.CalculationStrategy),
             },
             _ => throw new NotSupportedException()
         };

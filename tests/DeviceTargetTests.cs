@@ -19,7 +19,8 @@ public class DeviceTargetTests
             { "type": "fix", "visu_id": "tasks", "connected_by_default_component_id": "io" },
             { "type": "VAR", "visu_id": "programs", "connections_group": "pous", "display_name": "Programs",
               "calculation_strategy": { "type": "count", "max_count": 8 } },
-            { "type": "slot", "visu_id": "comm", "allow_empty": true, "display_name": "Communication" } ] }
+            { "type": "slot", "visu_id": "comm", "allow_empty": true, "display_name": "Communication" },
+            { "type": "Slot", "visu_id": "port" }, { "type": "var", "visu_id": "extras", "display_name": "Extras" } ] }
         """;
 
     private const string Io = """
@@ -92,6 +93,8 @@ public class DeviceTargetTests
         Assert.Equal(("programs", true, "pous", "Programs"), (programs.ConnectorId, programs.AllowEmpty, programs.ConnectionsGroup, programs.DisplayName));
         Assert.Equal(new CountCalculationStrategy(8), programs.CalculationStrategy.Unwrap());
         Assert.Equal(new SlotConnector("comm", null, true, null, "Communication"), plc.Connectors[2]);
+        Assert.Equal(new SlotConnector("port", null, true, null, null), plc.Connectors[3]);
+        Assert.Equal(new VarConnector("extras", null, true, null, default, "Extras"), plc.Connectors[4]);
         var channels = Assert.IsType<VarConnector>(Assert.Single(alpha.Components.Single(c => c.Id == "io").Connectors));
         Assert.False(channels.AllowEmpty);
         Assert.Equal(new SizeCalculationStrategy(16, "per_channel"), channels.CalculationStrategy.Unwrap());
@@ -175,7 +178,8 @@ public class DeviceTargetTests
         Assert.IsType<InvalidOperationException>(Assert.Single(_caller.Errors.Messages));
         var gamma = (await Target("gamma")).Unwrap()!;
         Assert.Equal("Target alpha", gamma.Metadata.DisplayName);
-        Assert.Equal(alpha.Components.Select(c => (c.Id, c.ContentSource, c.Connectors.Count)), gamma.Components.Select(c => (c.Id, c.ContentSource, c.Connectors.Count)));
+        Assert.Equal(alpha.Components.Select(c => (c.Id, c.ContentSource)), gamma.Components.Select(c => (c.Id, c.ContentSource)));
+        Assert.Equal(alpha.Components.SelectMany(c => c.Connectors), gamma.Components.SelectMany(c => c.Connectors));
         Assert.Equal(alpha.VisualConnectors.Skip(1), gamma.VisualConnectors.Skip(1));
         Assert.Equal(alpha.Groups.Select(g => g.Name), gamma.Groups.Select(g => g.Name));
         Assert.Equal(["io", "plc"], Assert.Single(gamma.Modifications).ConnectableComponents["comm"].Select(c => c.Id));
