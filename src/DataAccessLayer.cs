@@ -15,9 +15,8 @@ public sealed class DataAccessLayer
     public DataAccessLayer(IAgent<Exception> errorHandler, IAgent<LogMessage> logAgent, ITargetParser parser,
         ICorrelationIdRegistry correlationIdRegistry)
     {
-        var deviceTargetRepository = new DeviceTargetRepository(errorHandler, logAgent);
-        DeviceTargetRepository = deviceTargetRepository;
-        TargetSerializer = new TargetSerializer(errorHandler, deviceTargetRepository, parser, logAgent);
+        DeviceTargetRepository = new DeviceTargetRepository(errorHandler, logAgent);
+        TargetSerializer = new TargetSerializer(errorHandler, DeviceTargetRepository, parser, logAgent);
         ProjectRepository = new ProjectRepository(errorHandler, correlationIdRegistry);
         ProjectSerializer = new ProjectSerializer(errorHandler, logAgent);
     }
