@@ -1,5 +1,3 @@
-using DAL.StoreModels;
-
 namespace ProjectTree.DAL.StoreModels.DeviceTarget.Connectors;
 
 /// <summary>

@@ -1,7 +1,7 @@
 using System.Text.Json;
 using System.Text.Json.Serialization.Metadata;
 
-namespace DAL.StoreModels;
+namespace ProjectTree.DAL.StoreModels;
 
 /// <summary>
 /// Exposes the discriminator value as a string under the name Type.
