@@ -13,7 +13,7 @@ namespace ProjectTree.DAL
 {
     internal static class ConnectorTranslator
     {
-        #region From
+        #region Internal
 
         /// <summary>
         /// Builds the domain connector for a stored one. Fixed connectors carry only their id and
@@ -23,9 +23,9 @@ namespace ProjectTree.DAL
         internal static BaseConnector From(BaseConnectorStoreModel storeModel) =>
             storeModel switch
             {
-                FixConnectorStoreModel FixConnectorStoreModel => new FixConnector(
-                    FixConnectorStoreModel.ConnectorId,
-                    FixConnectorStoreModel.ConnectedByDefaultComponentId),
+                FixConnectorStoreModel fixConnectorStoreModel => new FixConnector(
+                    fixConnectorStoreModel.ConnectorId,
+                    fixConnectorStoreModel.ConnectedByDefaultComponentId),
 
                 VarConnectorStoreModel varConnectorStoreModel => new VarConnector(
                     varConnectorStoreModel.ConnectorId,
@@ -35,12 +35,12 @@ namespace ProjectTree.DAL
                     From(varConnectorStoreModel.CalculationStrategy),
                     varConnectorStoreModel.DisplayName),
 
-                SlotConnectorStoreModel slotvarConnectorStoreModel => new SlotConnector(
-                    slotvarConnectorStoreModel.ConnectorId,
-                    slotvarConnectorStoreModel.ConnectedByDefaultComponentId,
-                    slotvarConnectorStoreModel.AllowEmpty,
-                    slotvarConnectorStoreModel.ConnectionsGroup,
-                    slotvarConnectorStoreModel.DisplayName),
+                SlotConnectorStoreModel slotConnectorStoreModel => new SlotConnector(
+                    slotConnectorStoreModel.ConnectorId,
+                    slotConnectorStoreModel.ConnectedByDefaultComponentId,
+                    slotConnectorStoreModel.AllowEmpty,
+                    slotConnectorStoreModel.ConnectionsGroup,
+                    slotConnectorStoreModel.DisplayName),
 
                 _ => throw new InvalidOperationException(),
 
@@ -53,10 +53,10 @@ namespace ProjectTree.DAL
         internal static BaseConnectorStoreModel To(BaseConnector connector) =>
             connector switch
             {
-                FixConnector FixConnector => new FixConnectorStoreModel
+                FixConnector fixConnector => new FixConnectorStoreModel
                 {
-                    ConnectorId = FixConnector.ConnectorId,
-                    ConnectedByDefaultComponentId = FixConnector.ConnectedByDefaultComponentId,
+                    ConnectorId = fixConnector.ConnectorId,
+                    ConnectedByDefaultComponentId = fixConnector.ConnectedByDefaultComponentId,
                 },
 
                 VarConnector varConnector => new VarConnectorStoreModel
@@ -89,9 +89,9 @@ namespace ProjectTree.DAL
         internal static BaseVisualConnector From(BaseVisualConnectorStoreModel storeModel) =>
             storeModel switch
             {
-                VisualConnectorStoreModel VisualConnectorStoreModel => new VisualConnector(
-                    VisualConnectorStoreModel.GroupUniqueId,
-                    VisualConnectorStoreModel.ConnectorIDs),
+                VisualConnectorStoreModel visualConnectorStoreModel => new VisualConnector(
+                    visualConnectorStoreModel.GroupUniqueId,
+                    visualConnectorStoreModel.ConnectorIDs),
 
                 PouVisualConnectorStoreModel pouStoreModel => new PouVisualConnector(
                     pouStoreModel.ConnectorId),
@@ -161,9 +161,9 @@ namespace ProjectTree.DAL
                 CountCalculationStrategyStoreModel countCalculationStrategyStoreModel => new CountCalculationStrategy(
                     countCalculationStrategyStoreModel.MaxCount),
 
-                SizeCalculationStrategyStoreModel SizeCalculationStrategyStoreModel => new SizeCalculationStrategy(
-                    SizeCalculationStrategyStoreModel.MaxCount,
-                    SizeCalculationStrategyStoreModel.IoStrategy),
+                SizeCalculationStrategyStoreModel sizeCalculationStrategyStoreModel => new SizeCalculationStrategy(
+                    sizeCalculationStrategyStoreModel.MaxCount,
+                    sizeCalculationStrategyStoreModel.IoStrategy),
 
                 _ => throw new InvalidOperationException(),
             };
@@ -181,10 +181,10 @@ namespace ProjectTree.DAL
                         MaxCount = countCalculationStrategy.MaxCount,
                     },
 
-                    SizeCalculationStrategy SizeCalculationStrategy => new SizeCalculationStrategyStoreModel
+                    SizeCalculationStrategy sizeCalculationStrategy => new SizeCalculationStrategyStoreModel
                     {
-                        MaxCount = SizeCalculationStrategy.MaxCount,
-                        IoStrategy = SizeCalculationStrategy.IoStrategy,
+                        MaxCount = sizeCalculationStrategy.MaxCount,
+                        IoStrategy = sizeCalculationStrategy.IoStrategy,
                     },
 
                     _ => throw new InvalidOperationException(),
