@@ -80,7 +80,7 @@ internal sealed class TargetSerializer : BaseAgent
 
     private Task<Option<LoadedArchive>> LoadTargetEntries(string targetPath)
     {
-        var sth = TryCatch(() =>
+        var result = TryCatch(() =>
         {
             return ZipFile.OpenRead(targetPath)
                 .Using(async (ZipArchive archive) =>
@@ -101,17 +101,17 @@ internal sealed class TargetSerializer : BaseAgent
                     }
 
                     var path = targetPath;
-                    var components0 = new List<string>(); 
+                    var componentTexts = new List<string>(); 
                     // The component texts are read one after another and in archive order,
                     // blocking until each is read, before the fixed entries are loaded.
                     foreach (var component in LoadComponents(components).ToBlockingEnumerable())
                     {
-                        components0.Add(component);
+                        componentTexts.Add(component);
                     }
 
-                    var components1 = FList.CreateRange(components0.ToArray());
+                    var componentTextList = FList.CreateRange(componentTexts.ToArray());
 
-                    var visualConnector = await LoadArchiveEntry(archive, "visu_connections.json",
+                    var visualConnectors = await LoadArchiveEntry(archive, "visu_connections.json",
                         targetPath);
                     var modifications =
                         await LoadArchiveEntry(archive, "mod_connections.json", targetPath);
@@ -120,13 +120,13 @@ internal sealed class TargetSerializer : BaseAgent
                     var uploadDownloadFiles =
                         await LoadArchiveEntry(archive, "plcfiles.json", targetPath);
 
-                    return new LoadedArchive(path, components1, visualConnector, modifications, metadata,
+                    return new LoadedArchive(path, componentTextList, visualConnectors, modifications, metadata,
                         uploadDownloadFiles);
                 });
         }, CancellationToken.None);
         // Any failure while opening or reading the archive is sent to the error handler and
         // becomes None, so one bad file never stops the other paths.
-        return sth.Match(
+        return result.Match(
             archive => Task.FromResult(Some(archive)),
             exception => TaskEx.Pure<Option<LoadedArchive>>(_errorHandler.Send(exception), None));
     }
@@ -156,7 +156,7 @@ internal sealed class TargetSerializer : BaseAgent
                     Some(new ComponentWithSourceStoreModel{Component = Translator.From(_parser.ParseComponent(componentAsString)), Source = componentAsString}));
 
             var visualConnectors =
-                DeserializeArchiveEntry<IEnumerable<BaseVisualConnectorStoreModel>>(loadedArchive.VisualConnector);
+                DeserializeArchiveEntry<IEnumerable<BaseVisualConnectorStoreModel>>(loadedArchive.VisualConnectors);
             var modifications =
                 DeserializeArchiveEntry<IImmutableList<ModificationStoreModel>>(loadedArchive.Modifications);
             var metadata =
@@ -194,8 +194,8 @@ internal sealed class TargetSerializer : BaseAgent
             throw new InvalidOperationException(string.Format(Properties.Resources.FileNotFoundInTarget, targetPath, entryKey));
         }
 
-        return entry.Open().UsingAsync(visualConnectorsStream =>
-            new StreamReader(visualConnectorsStream).Using(reader => reader.ReadToEndAsync()));
+        return entry.Open().UsingAsync(entryStream =>
+            new StreamReader(entryStream).Using(reader => reader.ReadToEndAsync()));
     }
 
     /// <summary>
@@ -270,7 +270,7 @@ internal sealed class TargetSerializer : BaseAgent
     {
         internal FList<string> Components { get; }
 
-        internal string VisualConnector { get; }
+        internal string VisualConnectors { get; }
 
         internal string Path { get; }
 
@@ -280,11 +280,11 @@ internal sealed class TargetSerializer : BaseAgent
 
         internal string UploadDownloadFiles { get; }
 
-        internal LoadedArchive(string path, FList<string> components, string visualConnector, string modifications, string metadata,
+        internal LoadedArchive(string path, FList<string> components, string visualConnectors, string modifications, string metadata,
             string uploadDownloadFiles)
         {
             Components = components;
-            VisualConnector = visualConnector;
+            VisualConnectors = visualConnectors;
             Path = path;
             Modifications = modifications;
             Metadata = metadata;

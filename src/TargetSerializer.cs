@@ -165,7 +165,7 @@ internal sealed class TargetSerializer : BaseAgent
                             );
                             // All four named entries are mandatory; if any is missing,
                             // LoadArchiveEntry throws and the whole archive is skipped.
-                            var visualConnector = await LoadArchiveEntry(archive, "visu_connections.json", targetPath);
+                            var visualConnectors = await LoadArchiveEntry(archive, "visu_connections.json", targetPath);
                             var modifications = await LoadArchiveEntry(archive, "mod_connections.json", targetPath);
                             var metadata = await LoadArchiveEntry(archive, "metadata.json", targetPath);
                             var uploadDownloadFiles = await LoadArchiveEntry(archive, "plcfiles.json", targetPath);
@@ -173,7 +173,7 @@ internal sealed class TargetSerializer : BaseAgent
                             return new LoadedArchive(
                                 targetPath,
                                 components,
-                                visualConnector,
+                                visualConnectors,
                                 modifications,
                                 metadata,
                                 uploadDownloadFiles
@@ -212,7 +212,7 @@ internal sealed class TargetSerializer : BaseAgent
             // Each of these calls throws when the entry's JSON is the literal null, which also
             // fails the archive.
             var visualConnectors = DeserializeArchiveEntry<FList<BaseVisualConnectorStoreModel>>(
-                loadedArchive.VisualConnector
+                loadedArchive.VisualConnectors
             );
             var modifications = DeserializeArchiveEntry<FList<ModificationStoreModel>>(
                 loadedArchive.Modifications
@@ -258,16 +258,16 @@ internal sealed class TargetSerializer : BaseAgent
         string targetPath
     )
     {
-        var metadataEntry = archive
+        var entry = archive
             .Entries.SingleOrDefault(entry => entry.Name.Equals(entryKey, StringComparison.Ordinal));
-        if (metadataEntry is null)
+        if (entry is null)
             throw new InvalidOperationException(
                 string.Format(Properties.Resources.FileNotFoundInTarget, entryKey, targetPath)
             );
 
         // Both the entry stream and the reader are disposed once the full text has been read.
-        return metadataEntry.Open().UsingAsync(visualConnectorsStream =>
-            new StreamReader(visualConnectorsStream).Using(reader =>
+        return entry.Open().UsingAsync(entryStream =>
+            new StreamReader(entryStream).Using(reader =>
                 reader.ReadToEndAsync()));
     }
 
@@ -340,14 +340,14 @@ internal sealed class TargetSerializer : BaseAgent
     private class LoadedArchive(
         string path,
         FList<string> components,
-        string visualConnector,
+        string visualConnectors,
         string modifications,
         string metadata,
         string uploadDownloadFiles
     )
     {
         internal FList<string> Components { get; } = components;
-        internal string VisualConnector { get; } = visualConnector;
+        internal string VisualConnectors { get; } = visualConnectors;
         internal string Path { get; } = path;
         internal string Modifications { get; } = modifications;
         internal string Metadata { get; } = metadata;
