@@ -55,7 +55,7 @@ internal sealed class DeviceTargetRepository :
 
     private async Task HandleInitialize(Initialize c)
     {
-        var storeModels = await c.Func(c.FileNames);
+        var storeModels = await c.Loader(c.FileNames);
 
         foreach (var storeModel in storeModels)
         {
@@ -84,20 +84,20 @@ internal sealed class DeviceTargetRepository :
         internal Initialize(
             IEnumerable<string> fileNames,
             DomainEventHandler handler,
-            Func<IEnumerable<string>, Task<IEnumerable<StoreModels.DeviceTarget.DeviceTargetStoreModel>>> func)
+            Func<IEnumerable<string>, Task<IEnumerable<StoreModels.DeviceTarget.DeviceTargetStoreModel>>> loader)
         {
             // The file names are copied once here, so the loader gets a fixed list and a lazy
             // caller sequence is not enumerated again.
             FileNames = fileNames.ToArray();
             Handler = handler;
-            Func = func;
+            Loader = loader;
         }
 
         internal IReadOnlyCollection<string> FileNames { get; }
 
         internal DomainEventHandler Handler { get; }
 
-        public Func<IEnumerable<string>, Task<IEnumerable<StoreModels.DeviceTarget.DeviceTargetStoreModel>>> Func
+        public Func<IEnumerable<string>, Task<IEnumerable<StoreModels.DeviceTarget.DeviceTargetStoreModel>>> Loader
         {
             get;
         }

@@ -23,20 +23,20 @@ namespace ProjectTree.DAL
         /// </summary>
         internal sealed class Initialize
         {
-            internal Initialize(IEnumerable<string> fileNames, DomainEventHandler handler, Func<IEnumerable<string>, Task<IEnumerable<DeviceTargetStoreModel>>> func)
+            internal Initialize(IEnumerable<string> fileNames, DomainEventHandler handler, Func<IEnumerable<string>, Task<IEnumerable<DeviceTargetStoreModel>>> loader)
             {
                 // ToArray copies the names at construction, so later changes to the caller's
                 // sequence do not affect loading.
                 FileNames = fileNames.ToArray();
                 Handler = handler;
-                Func = func;
+                Loader = loader;
             }
 
             internal IReadOnlyCollection<string> FileNames { get; }
 
             internal DomainEventHandler Handler { get; }
 
-            public Func<IEnumerable<string>, Task<IEnumerable<DeviceTargetStoreModel>>> Func { get; }
+            public Func<IEnumerable<string>, Task<IEnumerable<DeviceTargetStoreModel>>> Loader { get; }
         }
 
         /// <summary>
@@ -80,7 +80,7 @@ namespace ProjectTree.DAL
 
         private async Task HandleInitialize(Initialize c)
         {
-            IEnumerable<DeviceTargetStoreModel> targets = await c.Func(c.FileNames);
+            IEnumerable<DeviceTargetStoreModel> targets = await c.Loader(c.FileNames);
             foreach (DeviceTargetStoreModel target in targets)
             {
                 // Add throws on a repeated unique id, so duplicate targets across the loaded files
