@@ -212,7 +212,7 @@ internal class Translator
         return Prelude.Some(snapshot.MetaData.FileName.GetFilePath())
                        .Map(projectPath =>
                        {
-                           var solutionId = snapshot.UniqueId;
+                           var projectUniqueId = snapshot.UniqueId;
 
                            // With no device the store model gets a null device entry; the project
                            // is still written with its unique id.
@@ -269,7 +269,7 @@ internal class Translator
                                                       },
                                                       () => { return null; });
 
-                           var projectStoreModel = ProjectStoreModel.From(solutionId,
+                           var projectStoreModel = ProjectStoreModel.From(projectUniqueId,
                                FList.CreateRange(deviceStoreModel));
                            return projectStoreModel;
                        })
@@ -292,14 +292,14 @@ internal class Translator
                                             Application.Domain.ModbusSlaveComponentSnapshot modbusSlaveSnapshot =>
                                                 ComponentStoreModel.From(
                                                     modbusSlaveSnapshot.TargetComponentId,
-                                                    modbusSlaveSnapshot.FileNames.GetRelativeFileNames(projectPath!),
+                                                    modbusSlaveSnapshot.FileNames.GetRelativeFileNames(projectPath),
                                                     modbusSlaveSnapshot.EditorInfo.PluginUrn,
                                                     ExtractCommunicationInterfaces(modbusSlaveSnapshot,
                                                         projectPath)),
                                             Application.Domain.ModbusMasterComponentSnapshot modbusMasterSnapshot =>
                                                 ComponentStoreModel.From(
                                                     modbusMasterSnapshot.TargetComponentId,
-                                                    modbusMasterSnapshot.FileNames.GetRelativeFileNames(projectPath!),
+                                                    modbusMasterSnapshot.FileNames.GetRelativeFileNames(projectPath),
                                                     modbusMasterSnapshot.Content.PluginUrn,
                                                     ExtractCommunicationSlaveComponents(modbusMasterSnapshot,
                                                         projectPath)),
@@ -319,14 +319,14 @@ internal class Translator
             .Choose<Application.Domain.NewProjectComponentSnapshot, ComponentStoreModel>(snapshot =>
             snapshot switch
             {
-                Application.Domain.TcpServerInterfaceSnapshot tcpServerSlaveSnapshot
-                    => ComponentStoreModel.From(tcpServerSlaveSnapshot.TargetComponentId,
-                        tcpServerSlaveSnapshot.FileNames.GetRelativeFileNames(projectPath!),
-                        tcpServerSlaveSnapshot.EditorInfo.PluginUrn,
+                Application.Domain.TcpServerInterfaceSnapshot tcpServerInterfaceSnapshot
+                    => ComponentStoreModel.From(tcpServerInterfaceSnapshot.TargetComponentId,
+                        tcpServerInterfaceSnapshot.FileNames.GetRelativeFileNames(projectPath),
+                        tcpServerInterfaceSnapshot.EditorInfo.PluginUrn,
                         FList.CreateRange<ComponentStoreModel>()),
                 Application.Domain.UartInterfaceSnapshot uartInterfaceSnapshot => ComponentStoreModel.From(
                     uartInterfaceSnapshot.TargetComponentId,
-                    uartInterfaceSnapshot.FileNames.GetRelativeFileNames(projectPath!),
+                    uartInterfaceSnapshot.FileNames.GetRelativeFileNames(projectPath),
                     uartInterfaceSnapshot.EditorInfo.PluginUrn,
                     FList.CreateRange<ComponentStoreModel>()),
                 _ => Prelude.None
@@ -344,7 +344,7 @@ internal class Translator
               .Choose(snapshot =>
                    snapshot.AsOption<Application.Domain.ModbusSlaveDeviceComponentSnapshot>().Map(modbusSlaveDeviceSnapshot =>
                        ComponentStoreModel.From(modbusSlaveDeviceSnapshot.TargetComponentId,
-                           modbusSlaveDeviceSnapshot.FileNames.GetRelativeFileNames(projectPath!),
+                           modbusSlaveDeviceSnapshot.FileNames.GetRelativeFileNames(projectPath),
                            modbusSlaveDeviceSnapshot.Content.PluginUrn,
                            FList.CreateRange<ComponentStoreModel>())));
     }
@@ -358,7 +358,7 @@ internal class Translator
         return GetConnectedComponents(taskManagerSnapshot.TaskPort).Choose(snapshot =>
             snapshot.AsOption<Application.Domain.TaskComponentSnapshot>().Map(taskSnapshot =>
                 ComponentStoreModel.From(taskSnapshot.TargetComponentId,
-                    taskSnapshot.FileNames.GetRelativeFileNames(projectPath!),
+                    taskSnapshot.FileNames.GetRelativeFileNames(projectPath),
                     taskSnapshot.Content.PluginUrn,
                     FList.CreateRange<ComponentStoreModel>())));
     }
@@ -376,18 +376,18 @@ internal class Translator
             {
                 Application.Domain.ProgramComponentSnapshot programSnapshot
                     => PouComponentStoreModel.From(programSnapshot.TargetComponentId,
-                        programSnapshot.FileNames.GetRelativeFileNames(projectPath!),
+                        programSnapshot.FileNames.GetRelativeFileNames(projectPath),
                         programSnapshot.EditorInfo.PluginUrn,
                         FList.CreateRange<ComponentStoreModel>(), StoreModels.PouType.Program),
                 Application.Domain.FunctionComponentSnapshot functionSnapshot => PouComponentStoreModel.From(
                     functionSnapshot.TargetComponentId,
-                    functionSnapshot.FileNames.GetRelativeFileNames(projectPath!),
+                    functionSnapshot.FileNames.GetRelativeFileNames(projectPath),
                     functionSnapshot.Content.PluginUrn,
                     FList.CreateRange<ComponentStoreModel>(),
                     StoreModels.PouType.Function),
                 Application.Domain.FunctionBlockComponentSnapshot functionBlockSnapshot =>
                     PouComponentStoreModel.From(functionBlockSnapshot.TargetComponentId,
-                        functionBlockSnapshot.FileNames.GetRelativeFileNames(projectPath!),
+                        functionBlockSnapshot.FileNames.GetRelativeFileNames(projectPath),
                         functionBlockSnapshot.Content.PluginUrn,
                         FList.CreateRange<ComponentStoreModel>(),
                         StoreModels.PouType.FunctionBlock),
