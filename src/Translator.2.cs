@@ -95,7 +95,7 @@ internal class Translator
         var components = storeModel.Components
                                    .Select(From);
         var metadata = From(storeModel.Metadata);
-        var deviceTarget = new Application.Domain.DeviceTarget.DeviceTarget(
+        return new Application.Domain.DeviceTarget.DeviceTarget(
             Metadata: metadata,
             Components: components,
             FileName: storeModel.FileName,
@@ -116,8 +116,6 @@ internal class Translator
                                                                         HotReloadKey))?.Files.SingleOrDefault() ??
                                                                throw new InvalidOperationException())
         );
-
-        return deviceTarget;
     }
 
     internal static Application.Domain.DeviceTarget.Component From(StoreModels.DeviceTarget.ComponentWithSourceStoreModel s)
@@ -128,13 +126,7 @@ internal class Translator
         var displayName = s.Component.DisplayName;
         var description = s.Component.Description;
 
-        List<Application.Domain.DeviceTarget.BaseConnector> connectorList = new();
-        foreach (var connector in s.Component.Connectors.Select(ConnectorTranslator.From))
-        {
-            connectorList.Add(connector);
-        }
-
-        var connectors = connectorList.ToImmutableList();
+        var connectors = s.Component.Connectors.Select(ConnectorTranslator.From).ToImmutableList();
         var editorPluginName = s.Component.EditorPluginName;
         var source = s.Source;
 
@@ -153,34 +145,11 @@ internal class Translator
     internal static StoreModels.DeviceTarget.DeviceTargetStoreModel To(Application.Domain.DeviceTargetSnapshot snapshot)
     {
         var metadata = To(snapshot.Metadata);
-        List<StoreModels.DeviceTarget.ComponentWithSourceStoreModel> componentWithSources = new();
-        foreach (var component in snapshot.Components.Select(To))
-        {
-            componentWithSources.Add(component);
-        }
-
-        var components = componentWithSources.ToFList();
+        var components = snapshot.Components.Select(To).ToFList();
         var fileName = snapshot.FileName;
-        List<GroupStoreModel> groups = new();
-        foreach (var group in snapshot.Groups.Select(From))
-        {
-            groups.Add(group);
-        }
-
-        var groupsFList = groups.ToFList();
-
-        List<StoreModels.DeviceTarget.VisualConnectors.BaseVisualConnectorStoreModel> visualConnectors = new();
-        foreach (var connector in snapshot.VisualConnectors.Select(ConnectorTranslator.To))
-        {
-            visualConnectors.Add(connector);
-        }
-
-        var visualConnectorFList = visualConnectors.ToFList();
-        List<StoreModels.DeviceTarget.Modification.ModificationStoreModel> modifications = new();
-        foreach (var modification in snapshot.Modifications.Select(To))
-        {
-            modifications.Add(modification);
-        }
+        var groups = snapshot.Groups.Select(From).ToFList();
+        var visualConnectors = snapshot.VisualConnectors.Select(ConnectorTranslator.To).ToFList();
+        var modifications = snapshot.Modifications.Select(To).ToFList();
 
         // The upload array is always written with the full-load entry first and the hot-reload
         // entry second, and each carries its key as Id. Reading looks entries up by Id, so the
@@ -197,9 +166,9 @@ internal class Translator
         return new StoreModels.DeviceTarget.DeviceTargetStoreModel(metadata: metadata,
                                           components: components,
                                           fileName: fileName,
-                                          groups: groupsFList,
-                                          visualConnectors: visualConnectorFList,
-                                          modifications: modifications.ToFList(),
+                                          groups: groups,
+                                          visualConnectors: visualConnectors,
+                                          modifications: modifications,
                                           uploadDownloadFileNames: uploadDownloadFiles);
     }
 
@@ -269,9 +238,8 @@ internal class Translator
                                                       },
                                                       () => { return null; });
 
-                           var projectStoreModel = ProjectStoreModel.From(projectUniqueId,
+                           return ProjectStoreModel.From(projectUniqueId,
                                FList.CreateRange(deviceStoreModel));
-                           return projectStoreModel;
                        })
                        .Unwrap();
     }
@@ -445,30 +413,22 @@ internal class Translator
 
     internal static StoreModels.DeviceTarget.ComponentStoreModel From(TargetParser.Component component)
     {
-        List<StoreModels.DeviceTarget.Connectors.BaseConnectorStoreModel> connectorList = new();
-        foreach (var connector in component.Connectors.Select(From))
-        {
-            connectorList.Add(connector);
-        }
-
-        var c = new StoreModels.DeviceTarget.ComponentStoreModel
+        return new StoreModels.DeviceTarget.ComponentStoreModel
         {
             Id = component.Id,
             Name = component.Name,
             DisplayName = component.DisplayName,
             EditorPluginName = component.Editor,
             Groups = component.Groups,
-            Connectors = connectorList.ToImmutableList()
+            Connectors = component.Connectors.Select(From).ToImmutableList()
         };
-
-        return c;
     }
 
     private static StoreModels.DeviceTarget.Connectors.BaseConnectorStoreModel From(TargetParser.Connector connector)
     {
         // Connector types are matched without regard to case, so "slot" and "Slot" both read as a
         // slot connector; unknown types throw.
-        StoreModels.DeviceTarget.Connectors.BaseConnectorStoreModel ret = connector.Type.ToUpperInvariant() switch
+        return connector.Type.ToUpperInvariant() switch
         {
             "FIX" => new StoreModels.DeviceTarget.Connectors.FixConnectorStoreModel
             {
@@ -494,7 +454,6 @@ internal class Translator
             },
             _ => throw new NotSupportedException()
         };
-        return ret;
     }
 
     private static StoreModels.DeviceTarget.Connectors.BaseCalculationStrategyStoreModel From(
@@ -502,7 +461,7 @@ internal class Translator
     {
         // The strategy type is matched without regard to case. MaxCount must be integer text, for
         // example "8" gives 8; null or non-numeric text makes int.Parse throw.
-        StoreModels.DeviceTarget.Connectors.BaseCalculationStrategyStoreModel ret = calculationStrategy.Type
+        return calculationStrategy.Type
             .ToUpperInvariant() switch
             {
                 "SIZE" => new StoreModels.DeviceTarget.Connectors.SizeCalculationStrategyStoreModel
@@ -516,8 +475,6 @@ internal class Translator
                 },
                 _ => throw new NotSupportedException()
             };
-
-        return ret;
     }
 
     private static Application.Domain.DeviceTarget.Group From(StoreModels.GroupStoreModel storeModel)
@@ -539,55 +496,30 @@ internal class Translator
     private static StoreModels.DeviceTarget.Modification.ModificationStoreModel To(
         Application.Domain.DeviceTarget.Modification modification)
     {
-        List<StoreModels.DeviceTarget.Modification.ConnectedComponentStoreModel> connectedComponents = new();
-
         // Each connector-to-component pair is stored as its own entry; the dictionary keys keep
         // one component per connector.
-        foreach (var connectedComponent in modification.ConnectedComponents.Select(pair =>
-                     new StoreModels.DeviceTarget.Modification.ConnectedComponentStoreModel
-                     {
-                         ConnectorId = pair.Key,
-                         ComponentId = pair.Value
-                     }))
-        {
-            connectedComponents.Add(connectedComponent);
-        }
-
-        List<StoreModels.DeviceTarget.Modification.ConnectableComponentStoreModel> connectableComponents = new();
+        var connectedComponents = modification.ConnectedComponents.Select(pair =>
+            new StoreModels.DeviceTarget.Modification.ConnectedComponentStoreModel
+            {
+                ConnectorId = pair.Key,
+                ComponentId = pair.Value
+            });
 
         // Connectable components are stored by id only and resolved back to components when read.
-        foreach (var connectableComponent in modification.ConnectableComponents
-                     .Select(
-                         pair =>
-                         {
-                             List<string> componentIds = new();
-                             foreach (var component in pair.Value.Select(c => c.Id))
-                             {
-                                 componentIds.Add(component);
-                             }
-
-                             var connectableComponentStoreModel =
-                                 new StoreModels.DeviceTarget.Modification.ConnectableComponentStoreModel
-                                 {
-                                     ConnectorId = pair.Key,
-                                     ComponentIds = componentIds.ToImmutableArray()
-                                 };
-                             return connectableComponentStoreModel;
-                         }))
-        {
-            connectableComponents.Add(connectableComponent);
-        }
-
-        var modificationStoreModel =
-            new StoreModels.DeviceTarget.Modification.ModificationStoreModel
+        var connectableComponents = modification.ConnectableComponents.Select(pair =>
+            new StoreModels.DeviceTarget.Modification.ConnectableComponentStoreModel
             {
-                Name = modification.Name,
-                Description = modification.Description,
-                ConnectedComponents = connectedComponents.ToImmutableArray(),
-                ConnectableComponents = connectableComponents.ToImmutableArray()
-            };
+                ConnectorId = pair.Key,
+                ComponentIds = pair.Value.Select(c => c.Id).ToImmutableArray()
+            });
 
-        return modificationStoreModel;
+        return new StoreModels.DeviceTarget.Modification.ModificationStoreModel
+        {
+            Name = modification.Name,
+            Description = modification.Description,
+            ConnectedComponents = connectedComponents.ToImmutableArray(),
+            ConnectableComponents = connectableComponents.ToImmutableArray()
+        };
     }
 
     private static Application.Domain.DeviceTarget.Modification From(
@@ -604,26 +536,23 @@ internal class Translator
                                               .Select(cc =>
                                               {
                                                   var connectorId = cc.ConnectorId;
-                                                  List<Application.Domain.DeviceTarget.Component> componentList = new();
                                                   // Each stored component id must match exactly one
                                                   // target component by ordinal comparison. An unknown
                                                   // id throws, and so do duplicate component ids in
                                                   // the target.
-                                                  foreach (var component in cc.ComponentIds
+                                                  var componentsForConnector = cc.ComponentIds
                                                                               .Select(componentId =>
                                                                                    components.SingleOrDefault(
                                                                                            c => string.Equals(
                                                                                                c.Id,
                                                                                                componentId)) ??
                                                                                        throw new
-                                                                                           InvalidOperationException()))
-                                                {
-                                                    componentList.Add(component);
-                                                }
+                                                                                           InvalidOperationException())
+                                                                              .ToImmutableArray();
 
                                                 return new KeyValuePair<string,
                                                     ImmutableArray<Application.Domain.DeviceTarget.Component>>(
-                                                    connectorId, componentList.ToArray().ToImmutableArray());
+                                                    connectorId, componentsForConnector);
                                             })
                                               .ToImmutableDictionary(pair => pair.Key, pair => pair.Value);
         return new Application.Domain.DeviceTarget.Modification(Name: storeModel.Name,
@@ -640,9 +569,8 @@ internal class Translator
     {
         var componentIds = g.ComponentIds.ToArray();
         var groupNames = g.GroupNames.ToArray();
-        var groupStoreModel = new StoreModels.GroupStoreModel(g.Name,
+        return new StoreModels.GroupStoreModel(g.Name,
             FList.CreateRange(componentIds), FList.CreateRange(groupNames));
-        return groupStoreModel;
     }
 
     private static Application.Domain.DeviceTarget.Metadata From(StoreModels.DeviceTarget.MetadataStoreModel storeModel)
