@@ -1,5 +1,4 @@
 using System.Text.Json.Serialization;
-using System.Xml.Serialization;
 
 namespace ProjectTree.DAL.StoreModels.DeviceTarget.Connectors;
 

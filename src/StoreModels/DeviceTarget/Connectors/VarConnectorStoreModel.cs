@@ -1,4 +1,3 @@
-using System.ComponentModel.Design.Serialization;
 using System.Text.Json.Serialization;
 
 namespace ProjectTree.DAL.StoreModels.DeviceTarget.Connectors;
